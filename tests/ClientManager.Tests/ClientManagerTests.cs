@@ -90,7 +90,7 @@ namespace valvivex.drCloud.ClientManager.Tests
     }
 
     [Fact]
-    public void StopLetsAStartingSyncFinishThenStopsIt()
+    public void StopStopsASyncThatIsStarting()
     {
       using (var agent = StartAgent("Started", "Starting", 1000))
       {
