@@ -45,7 +45,8 @@ namespace valvivex.drCloud.ClientManager
         case ServiceStatusStarting:
           // il servizio si sta avviando quindi attendo che esso vada a regime quindi lo stoppo
           return WaitForServiceStatusChange(serviceName, ServiceStatusStarted)
-            .OnSuccess(() => ExecuteStop(serviceName));
+            .OnSuccess(() => ExecuteStop(serviceName))
+            .OnSuccess(() => WaitForServiceStatusChange(serviceName, ServiceStatusStopped));
         case ServiceStatusStarted:
           // il servizio è avviato quindi lo stoppo
           return ExecuteStop(serviceName)
@@ -70,11 +71,13 @@ namespace valvivex.drCloud.ClientManager
       {
         case ServiceStatusStopped:
           // il servizio è fermo quindi lo avvio
-          return ExecuteStart(serviceName);
+          return ExecuteStart(serviceName)
+            .OnSuccess(() => WaitForServiceStatusChange(serviceName, ServiceStatusStarted));
         case ServiceStatusStopping:
           // il servizio sta fermandosi quindi attendo che esso sia fermo, quindi lo avvio
           return WaitForServiceStatusChange(serviceName, ServiceStatusStopped)
-            .OnSuccess(() => ExecuteStart(serviceName));
+            .OnSuccess(() => ExecuteStart(serviceName))
+            .OnSuccess(() => WaitForServiceStatusChange(serviceName, ServiceStatusStarted));
         case ServiceStatusStarting:
           // il servizio si sta avviando quindi attendo che esso vada a regime
           return WaitForServiceStatusChange(serviceName, ServiceStatusStarted);

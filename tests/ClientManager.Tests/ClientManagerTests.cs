@@ -32,13 +32,13 @@ namespace valvivex.drCloud.ClientManager.Tests
     }
 
     [Fact]
-    public void StartStartsConnectAndSync()
+    public void StartReturnsWithBothServicesStarted()
     {
-      using (var agent = StartAgent("Stopped", "Stopped"))
+      using (var agent = StartAgent("Stopped", "Stopped", 500))
       {
         Assert.True(manager.Start("localhost"));
-        AssertBecomes("Started", agent, "connect");
-        AssertBecomes("Started", agent, "sync");
+        Assert.Equal("Started", agent.StatusOf("connect"));
+        Assert.Equal("Started", agent.StatusOf("sync"));
       }
     }
 
