@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Threading;
 using valvivex.drCloud.ClientManager.Stubs;
 using Xunit;
 
@@ -19,16 +17,6 @@ namespace valvivex.drCloud.ClientManager.Tests
         services["sync"] = sync;
       }
       return new ManagementAgent(services, delayMs);
-    }
-
-    private static void AssertBecomes(string status, ManagementAgent agent, string serviceName)
-    {
-      var watch = Stopwatch.StartNew();
-      while (agent.StatusOf(serviceName) != status && watch.ElapsedMilliseconds < 5000)
-      {
-        Thread.Sleep(50);
-      }
-      Assert.Equal(status, agent.StatusOf(serviceName));
     }
 
     [Fact]
@@ -83,7 +71,7 @@ namespace valvivex.drCloud.ClientManager.Tests
       using (var agent = StartAgent("Stopped", null))
       {
         Assert.False(manager.Start());
-        AssertBecomes("Started", agent, "connect");
+        Assert.Equal("Started", agent.StatusOf("connect"));
         Assert.False(manager.Stop());
         Assert.Equal("Started", agent.StatusOf("connect"));
       }
@@ -95,7 +83,7 @@ namespace valvivex.drCloud.ClientManager.Tests
       using (var agent = StartAgent("Started", "Starting", 1000))
       {
         Assert.True(manager.Stop("localhost"));
-        AssertBecomes("Stopped", agent, "sync");
+        Assert.Equal("Stopped", agent.StatusOf("sync"));
         Assert.Equal("Stopped", agent.StatusOf("connect"));
       }
     }
