@@ -140,8 +140,7 @@ namespace valvivex.drCloud.ClientManager
         // namespace; an entry without a title throws and ends up as an empty string.
         var service = document.Root.Elements(ns + "entry").FirstOrDefault(x => x.Element(ns + "title").Value == serviceName);
         // Null when no entry matches, which the Start and Stop switches treat as an unknown state.
-        var status = service?.Element(ns + "content")?.Value.ToString();
-        return status;
+        return service?.Element(ns + "content")?.Value;
       }
       catch (Exception)
       {
