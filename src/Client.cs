@@ -167,8 +167,8 @@ namespace valvivex.drCloud.ClientManager
       try
       {
         var stringContent = new StringContent(content);
-        var result = Task.Run(async () => await client.PostAsync(requestUri, stringContent)).Result;
-        result.EnsureSuccessStatusCode();
+        var response = Task.Run(async () => await client.PostAsync(requestUri, stringContent)).Result;
+        response.EnsureSuccessStatusCode();
         return Result.Success();
       }
       catch (Exception ex)
